@@ -1,0 +1,44 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+
+namespace MagicAccess {
+    public class DataAccess : IDataAccess {
+        ICredential Credential;
+        string ConnectionName;
+
+        public DataAccess(ICredential credential) {
+            this.Credential = credential;
+        }
+
+        public DataAccess(string ConnectionName) {
+
+            this.ConnectionName = ConnectionName;
+            this.Credential = new Credential();
+        }
+
+        public SqlCommand connect(string storedProcedure) {
+            string p1;
+         
+            p1 = storedProcedure;
+
+            if (string.IsNullOrEmpty(p1)) {
+                throw new ArgumentNullException("il nome della stored procedure non può essere vuoto");
+            }
+
+            return new SqlCommand {
+                CommandText = "[" + p1.Replace("]", "]]") + "]", 
+                CommandType = CommandType.StoredProcedure, 
+                Connection = new SqlConnection(Credential.getConnectionString(ConnectionName))
+            };
+        }
+
+    }
+    
+    public interface ICredential {
+        String getConnectionString(string connectionName);
+        String Catalog();
+    }
+
+
+}

@@ -1,0 +1,12 @@
+using System.Data.SqlClient;
+
+namespace MagicAccess
+{
+
+    public interface IDataAccess
+    {
+        SqlCommand connect(string storedProcedure);
+
+    }
+
+}

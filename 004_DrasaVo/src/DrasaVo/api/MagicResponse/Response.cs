@@ -1,0 +1,277 @@
+namespace MagicResponse
+{
+    using System;
+    using System.Data;
+    using System.Reflection;
+    using System.Collections.Generic;
+    using System.Collections;
+
+    /// <summary>
+    ///   * ** ***** ******** ************* *********************
+    /// *************    Objeto de respostas padrÒo     ***********
+    ///   * ** ***** ******** ************* *********************
+    /// </summary>
+    public class Response : IResponse
+    {
+        private bool suc;
+        private bool fai;
+        private object dat;
+        private string mes;
+        private string err;
+
+        public Response()
+        {
+            suc = false;
+            fai = true;
+            mes = "error";
+            err = "error";
+        }
+
+        public Response(bool success) {
+            suc = success;
+            fai = success ? false : true;
+        }
+
+        public Response(bool success, string message) {
+            suc = success;
+            fai = success ? false : true;
+            mes = message;
+        }
+
+        public Response(bool success, string message, object data) {
+            suc = success;
+            fai = success ? false : true;
+            mes = message;
+            err = message;
+            dat = data != null ? (object)data : null;
+        }
+
+        public bool success() { return suc; }
+
+        public void success(bool success){
+            suc = success;
+            fai = success ? false : true;
+        }
+
+        public bool fail() { return fai; }
+
+        public void fail(bool fail) {
+            fai = fail;
+            suc = fail ? false : true;
+        }
+
+        public object data() { return dat; }
+
+        public void data(object data) { dat = data; }
+
+        public dynamic dataTo<tipo>() {
+            string exception = string.Empty;
+            dynamic inList = null;
+            IList retList = null;
+            string type = null;
+            dynamic objRetun = null;
+            if (dat != null) {
+                bool isint = false;
+                bool isString = false;
+                bool isDataTable = false;
+                bool isCustom = false;
+
+                switch (dat.GetType().Name.ToLower()) {
+                    case "int32": isint = true; break;
+                    case "string": isString = true; break;
+                    case "datatable": isDataTable = true; break;
+                    default: isCustom = true; break;
+                }
+
+                Boolean toList = false;
+                Boolean toIntSql = false;
+                Boolean toDataTable = false;
+                Boolean toDefault = false;
+                Boolean toStringSql = false;
+                string txList = "";
+
+                switch (typeof(tipo).Name.ToLower()) {
+                    case "string": type = "String"; break;
+                    case "int32": type = "Int32"; break;
+                    default:
+                        objRetun = (tipo)Activator.CreateInstance(typeof(tipo));
+                        type = ((dynamic)objRetun).GetType().Name;
+                        break;
+                }
+
+                switch (type.ToLower()) {
+                    case "datatable": toDataTable = true; break;
+                    case "int32": toIntSql = true; break;
+                    case "string": toStringSql = true; break;
+                    default: if (type.Contains("List")) toList = true; break;
+                }
+
+                if (!toDataTable && !toList) toDefault = true;
+
+                if (toList) {
+                    txList = ((dynamic)objRetun).GetType().GenericTypeArguments[0].Name;
+                    Type type2 = ((dynamic)objRetun).GetType().GenericTypeArguments[0];
+                    retList = (IList)typeof(List<>).MakeGenericType(new Type[] { type2 }).GetConstructor(Type.EmptyTypes).Invoke(null);
+                }
+
+                string bindingType = "";
+                bindingType = (isDataTable && toDataTable) ? "table->table" : bindingType;
+                bindingType = (isDataTable && toList) ? "table->list" : bindingType;
+                bindingType = (isDataTable && toDefault) ? "table->custom" : bindingType;
+                bindingType = (isDataTable && toIntSql) ? "table->int" : bindingType;
+                bindingType = (isDataTable && toStringSql) ? "table->string" : bindingType;
+                bindingType = (isint && toDataTable) ? "int->table" : bindingType;
+                bindingType = (isint && toList) ? "int->list" : bindingType;
+                bindingType = (isint && toDefault) ? "int->custom" : bindingType;
+                bindingType = (isint && toIntSql) ? "int->int" : bindingType;
+                bindingType = (isint && toStringSql) ? "int->string" : bindingType;
+                bindingType = (isString && toDataTable) ? "string->table" : bindingType;
+                bindingType = (isString && toList) ? "string->list" : bindingType;
+                bindingType = (isString && toDefault) ? "string->custom" : bindingType;
+                bindingType = (isString && toIntSql) ? "string->int" : bindingType;
+                bindingType = (isString && toStringSql) ? "string->string" : bindingType;
+                bindingType = (isCustom && toDataTable) ? "custom->table" : bindingType;
+                bindingType = (isCustom && toList) ? "custom->list" : bindingType;
+                bindingType = (isCustom && toDefault) ? "custom->custom" : bindingType;
+                bindingType = (isCustom && toIntSql) ? "custom->int" : bindingType;
+                bindingType = (isCustom && toStringSql) ? "custom->string" : bindingType;
+
+                bindingType = bindingType == "" ? "Binding configuration unkwnowed" : bindingType;
+
+                switch (bindingType) {
+                    case "table->int":
+                    case "table->string":
+                    case "int->table":
+                    case "int->list":
+                    case "int->custom":
+                    case "string->table":
+                    case "string->list":
+                    case "string->custom":
+                    case "custom->int":
+                    case "custom->string":
+                    case "Binding configuration unkwnowed":
+                        exception = "Binding not allowed between " + this.dat.GetType().Name + " and type " + type + (toList ? (" of " + txList) : "");
+                        break;
+
+                    case "table->table": objRetun = ((DataTable)this.dat); break;
+
+                    case "int->int":
+                    case "string->int": objRetun = int.Parse(this.dat.ToString()); break;
+
+                    case "int->string":
+                    case "string->string": objRetun = this.dat.ToString(); break;
+
+                    case "custom->custom":
+                        if (this.dat.GetType().Name == ((dynamic)objRetun).GetType().Name) { objRetun = this.dat; break; }
+                        PropertyInfo[] myCustomProps = ((dynamic)objRetun).GetType().GetProperties();
+                        foreach (PropertyInfo prop_in in myCustomProps)
+                        {
+                            foreach (PropertyInfo prop_out in this.dat.GetType().GetProperties())
+                            {
+                                if (prop_in.Name == prop_out.Name)
+                                {
+                                    prop_in.SetValue(objRetun, prop_out.GetValue(this.dat));
+                                    break;
+                                }
+                            }
+                        }
+                        break;
+
+                    case "custom->table":
+                        DataTable dcustom = new DataTable();
+                        PropertyInfo[] myprops = this.dat.GetType().GetProperties();
+                        for (int i = 0; i < myprops.Length; i++)
+                        {
+                            PropertyInfo prop = myprops[i];
+                            DataColumn dc = new DataColumn(prop.Name, prop.PropertyType);
+                            dcustom.Columns.Add(dc);
+                        }
+
+                        DataRow drrcustom = dcustom.NewRow();
+                        foreach (PropertyInfo prop in myprops)
+                        {
+                            Object Value = prop.GetValue(this.dat);
+                            string Label = prop.Name.ToString();
+                            drrcustom[Label] = Value;
+                        }
+                        dcustom.Rows.Add(drrcustom);
+                        objRetun = dcustom;
+                        break;
+
+                    case "custom->list":
+                        Type newType = ((dynamic)objRetun).GetType().GenericTypeArguments[0];
+                        IList return_lista = (IList)typeof(List<>).MakeGenericType(new Type[] { newType }).GetConstructor(Type.EmptyTypes).Invoke(null);
+                        return_lista.Add(this.dat);
+                        objRetun = return_lista;
+                        break;
+
+                    case "table->list":
+                        DataTable tableToStrange = (DataTable)this.dat;
+                        Type strangeType = ((dynamic)objRetun).GetType().GenericTypeArguments[0];
+                        if (tableToStrange.Rows.Count == 0) { objRetun = null; return null; }
+                        foreach (DataRow drr in tableToStrange.Rows)
+                        {
+                            object myStrangeObj = Activator.CreateInstance(strangeType, true);
+                            PropertyInfo[] myStrangeProp = myStrangeObj.GetType().GetProperties();
+                            for (int i = 0; i < myStrangeProp.Length; i++)
+                            {
+                                PropertyInfo cell = myStrangeProp[i];
+                                myStrangeProp[i].SetValue(myStrangeObj, drr[cell.Name.ToString()]);
+                            }
+                            retList.Add(myStrangeObj);
+                        }
+                        objRetun = retList;
+                        break;
+
+                    case "table->custom":
+                        DataTable tableTotable = (DataTable)this.dat;
+                        tableTotable.NewRow();
+                        if (tableTotable.Rows.Count == 0) { return null; }
+                        PropertyInfo[] strangeProps = ((dynamic)objRetun).GetType().GetProperties();
+                        for (int i = 0; i < strangeProps.Length; i++)
+                        {
+                            PropertyInfo cell = strangeProps[i];
+                            strangeProps[i].SetValue(objRetun, tableTotable.Rows[0][cell.Name.ToString()]);
+                        }
+                        break;
+                }
+
+                if (!string.IsNullOrEmpty(exception)) throw new Exception(exception);
+            }
+            return objRetun;
+        }
+
+        public string message() {
+            return mes;
+        }
+
+        public void message(string message) { mes = message; }
+
+        public string error() {
+            return err;
+        }
+
+        public void error(string error) { err = error; }
+
+        public void Assign(bool success)
+        {
+            suc = success;
+            fai = success ? false : true;
+        }
+        public void Assign(bool success, string message)
+        {
+            suc = success;
+            fai = success ? false : true;
+            mes = message;
+            err = message;
+        }
+        public void Assign(bool success, string message, object data)
+        {
+            suc = success;
+            fai = success ? false : true;
+            mes = message;
+            err = message;
+            dat = data != null ? (object)data : null;
+        }
+    }
+}
