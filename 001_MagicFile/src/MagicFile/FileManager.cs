@@ -92,11 +92,11 @@ namespace MagicFile
                         {
                             scrittore.WriteLine(riga);
                         }
-                        Risposta.set(true, "File correctly saved");
+                        Risposta.Assign(true, "File correctly saved");
                     }
                     catch (Exception ex)
                     {
-                        Risposta.set(false, "Error :file saving failed -> " + ex.Message);
+                        Risposta.Assign(false, "Error :file saving failed -> " + ex.Message);
                     }
                     finally
                     {
@@ -116,11 +116,11 @@ namespace MagicFile
                 try
                 {
                     fs.Write(info, 0, info.Length);
-                    Risposta.set(true, "File correctly saved");
+                    Risposta.Assign(true, "File correctly saved");
                 }
                 catch (Exception ex)
                 {
-                    Risposta.set(false, "Error :file saving failed -> " + ex.Message);
+                    Risposta.Assign(false, "Error :file saving failed -> " + ex.Message);
                 }
                 finally
                 {
@@ -154,35 +154,35 @@ namespace MagicFile
                         {
                             body = lettore.ReadToEnd();
                             TextFileLines = GeneraLinee(body);
-                            Risposta.set(true, "file " + path + @"\" + name + "." + ext + " correctly reading", TextFileLines);
+                            Risposta.Assign(true, "file " + path + @"\" + name + "." + ext + " correctly reading", TextFileLines);
                         }
                         catch (Exception ex)
                         {
-                            Risposta.set(false, "error reading file: " + ex.Message);
+                            Risposta.Assign(false, "error reading file: " + ex.Message);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    Risposta.set(false, "error reading file: " + ex.Message);
+                    Risposta.Assign(false, "error reading file: " + ex.Message);
                 }
                 return Risposta;
             }
             try
             {
                 fs = new FileStream(path + @"\" + name + "." + ext, FileMode.Open);
-                Risposta.set(true, "file " + path + @"\" + name + "." + ext + " correctly reading");
+                Risposta.Assign(true, "file " + path + @"\" + name + "." + ext + " correctly reading");
                 info = new byte[fs.Length];
                 fs.Read(info, 0, (int)fs.Length);
                 fs.Close();
 
                 string secret_msg = Encrypted ? Convert.ToBase64String(info) : Encoding.UTF8.GetString(info);
                 body = Encrypted ? Crypto.DecryptStringAES(secret_msg, sharedSecret) : secret_msg;
-                Risposta.set(true, "data ready", body);
+                Risposta.Assign(true, "data ready", body);
             }
             catch (Exception ex)
             {
-                Risposta.set(false, "error reading file: " + ex.Message);
+                Risposta.Assign(false, "error reading file: " + ex.Message);
             }
             return Risposta;
         }
@@ -201,11 +201,11 @@ namespace MagicFile
             try
             {
                 File.Delete(path + @"\" + name + "." + ext);
-                Risposta.set(true, "file correctly erased");
+                Risposta.Assign(true, "file correctly erased");
             }
             catch (Exception ex)
             {
-                Risposta.set(false, "Error erasing file : " + ex.Message);
+                Risposta.Assign(false, "Error erasing file : " + ex.Message);
             }
             return Risposta;
         }

@@ -138,11 +138,11 @@ namespace MagicData
             try
             {
                 SpGenerator spGenerator = new SpGenerator(Credential, TablesList);
-                Response.set(true, "Connection generation success");
+                Response.Assign(true, "Connection generation success");
             }
             catch (Exception e)
             {
-                Response.set(false, "Connection generation error : " + e.Message);
+                Response.Assign(false, "Connection generation error : " + e.Message);
             }
             return Response;
         }
@@ -154,11 +154,11 @@ namespace MagicData
             try
             {
                 SpGenerator spGenerator = new SpGenerator(Credential, TablesList);
-                Response.set(true, "Connections generation success");
+                Response.Assign(true, "Connections generation success");
             }
             catch (Exception e)
             {
-                Response.set(false, "Connections generation error : " + e.Message);
+                Response.Assign(false, "Connections generation error : " + e.Message);
             }
             return Response;
         }
@@ -199,17 +199,17 @@ namespace MagicData
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
                 return Response;
             }
             try
             {
                 da.Fill(datatable);
-                Response.set(true, "esecuzione stored avvenuta con successo", datatable);
+                Response.Assign(true, "esecuzione stored avvenuta con successo", datatable);
             }
             catch (Exception e) 
             {
-                Response.set(false, "errore esecuzione stored : " + e.Message);
+                Response.Assign(false, "errore esecuzione stored : " + e.Message);
             }
             finally
             {
@@ -537,11 +537,11 @@ namespace MagicData
             try
             {
                 da.Fill(datatable);
-                Response.set(true, "fetch single record success", datatable);
+                Response.Assign(true, "fetch single record success", datatable);
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
             }
             finally
             {
@@ -576,7 +576,7 @@ namespace MagicData
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
                 return Response;
             }
             try
@@ -586,11 +586,11 @@ namespace MagicData
                 {
                     myOut = (int)sqlCmd.Parameters["@newId"].Value;
                 }
-                Response.set(true, "insert success", myOut);
+                Response.Assign(true, "insert success", myOut);
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
             }
             finally
             {
@@ -631,17 +631,17 @@ namespace MagicData
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
                 return Response;
             }
             try
             {
                 sqlCmd.ExecuteNonQuery();
-                Response.set(true, "delete success");
+                Response.Assign(true, "delete success");
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
             }
             finally
             {
@@ -674,17 +674,17 @@ namespace MagicData
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
                 return Response;
             }
             try
             {
                 sqlCmd.ExecuteNonQuery();
-                Response.set(true, "update record success");
+                Response.Assign(true, "update record success");
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
             }
             finally
             {
@@ -723,17 +723,17 @@ namespace MagicData
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
                 return Response;
             }
             try 
             {
                 sqlCmd.ExecuteNonQuery();
-                Response.set(true, "field update success");
+                Response.Assign(true, "field update success");
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
             }
             finally
             {
@@ -769,11 +769,11 @@ namespace MagicData
             try
             {
                 da.Fill(datatable);
-                Response.set(true, "fetch success", datatable);
+                Response.Assign(true, "fetch success", datatable);
             }
             catch (SqlException e)
             {
-                Response.set(false, e.Message);
+                Response.Assign(false, e.Message);
             }
             finally
             {

@@ -10,7 +10,7 @@ namespace MagicResponse {
         void error(string err);
         object data();
         void data(object dat);
-        object dataTo<tipo>();
+        dynamic dataTo<tipo>();
         void Assign(bool success);
         void Assign(bool success, string message);
         void Assign(bool success, string message, object data);

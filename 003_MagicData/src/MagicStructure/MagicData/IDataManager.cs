@@ -1,0 +1,6 @@
+namespace MagicData
+{
+    public interface IDataManager
+    {
+    }
+}
