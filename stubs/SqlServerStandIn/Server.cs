@@ -634,11 +634,12 @@ namespace SqlServerStandIn
             }
         }
 
-        // Reads a date sent as text in the order of the DATEFORMAT setting; a four-digit first number is a year.
+        // Reads a date sent as text in the order of the DATEFORMAT setting; a four-digit first number is the year,
+        // followed by day and month in the setting's order, as SQL Server reads datetime.
         DateTime LeggiData(string testo)
         {
             int[] n = Regex.Matches(testo, @"\d+").Cast<Match>().Select(x => int.Parse(x.Value)).Concat(new int[4]).ToArray();
-            string ordine = Regex.IsMatch(testo, @"^\s*\d{4}") ? "ymd" : dateformat;
+            string ordine = Regex.IsMatch(testo, @"^\s*\d{4}") ? "y" + dateformat.Replace("y", "") : dateformat;
             int y = n[ordine.IndexOf('y')], mo = n[ordine.IndexOf('m')], d = n[ordine.IndexOf('d')];
             try
             {
