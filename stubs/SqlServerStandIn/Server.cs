@@ -47,6 +47,7 @@ namespace SqlServerStandIn
 
         static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         static readonly DateTime Base = new DateTime(1900, 1, 1);
+        static readonly Colonna Intero = new Colonna { Tipo = "int" };
         const RegexOptions Opzioni = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 
         readonly TcpListener listener;
@@ -289,8 +290,8 @@ namespace SqlServerStandIn
                         w.Write((byte)0x01);
                         w.Write(0);
                         w.Write((ushort)0x0001);
-                        w.Write(new byte[] { 0x26, 0x04 });
-                        ScriviValore(w, new Colonna { Tipo = "int" }, parametri[i].Valore);
+                        ScriviTipo(w, Intero);
+                        ScriviValore(w, Intero, parametri[i].Valore);
                     }
                 }
                 Done(w, 0xFE, 0, 0);
@@ -354,17 +355,7 @@ namespace SqlServerStandIn
             {
                 w.Write(0);
                 w.Write((ushort)0x0009);
-                switch (c.Tipo)
-                {
-                    case "int": w.Write(new byte[] { 0x26, 4 }); break;
-                    case "float": w.Write(new byte[] { 0x6D, 8 }); break;
-                    case "datetime": w.Write(new byte[] { 0x6F, 8 }); break;
-                    default:
-                        w.Write((byte)0xE7);
-                        w.Write((ushort)(c.Lunghezza * 2));
-                        w.Write(Collation);
-                        break;
-                }
+                ScriviTipo(w, c);
                 BVarChar(w, c.Nome);
             }
             foreach (object[] riga in righe)
@@ -374,6 +365,21 @@ namespace SqlServerStandIn
                 {
                     ScriviValore(w, colonne[i], riga[i]);
                 }
+            }
+        }
+
+        static void ScriviTipo(BinaryWriter w, Colonna c)
+        {
+            switch (c.Tipo)
+            {
+                case "int": w.Write(new byte[] { 0x26, 4 }); break;
+                case "float": w.Write(new byte[] { 0x6D, 8 }); break;
+                case "datetime": w.Write(new byte[] { 0x6F, 8 }); break;
+                default:
+                    w.Write((byte)0xE7);
+                    w.Write((ushort)(c.Lunghezza * 2));
+                    w.Write(Collation);
+                    break;
             }
         }
 
@@ -501,9 +507,10 @@ namespace SqlServerStandIn
                 {
                     throw new SqlErrore(2812, "Could not find stored procedure '" + nome + "'.");
                 }
-                foreach (Parametro p in parametri.Where(p => !dichiarati.Contains(p.Nome)))
+                Parametro estraneo = parametri.FirstOrDefault(p => !dichiarati.Contains(p.Nome));
+                if (estraneo != null)
                 {
-                    throw new SqlErrore(8145, p.Nome + " is not a parameter for procedure " + nome + ".");
+                    throw new SqlErrore(8145, estraneo.Nome + " is not a parameter for procedure " + nome + ".");
                 }
                 if (nome.Equals("sp_SUD", StringComparison.OrdinalIgnoreCase))
                 {
