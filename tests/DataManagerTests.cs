@@ -20,6 +20,12 @@ namespace Backend.Tests
             public DateTime Arrivo { get; set; }
         }
 
+        public class Nota
+        {
+            public string Testo { get; set; }
+            public decimal Importo { get; set; }
+        }
+
         class Token : ICredentialToken
         {
             public string DatabaseInstance { get; set; }
@@ -128,6 +134,19 @@ namespace Backend.Tests
             Assert.True(dm.delRecordM("Id", penna.ToString(), "Articolo").success());
             List<Articolo> tutti = dm.getAllRecordsM("Articolo").dataTo<List<Articolo>>();
             Assert.Equal(new[] { "Matita blu" }, tutti.Select(a => a.Nome));
+        }
+
+        [Fact]
+        public void ATableWithoutIdentityTakesRowsAndKeepsDecimals()
+        {
+            DataManager dm = Prepara();
+            Aiuto.Sql(sorgente, "CREATE TABLE Nota (Testo nvarchar(20), Importo decimal(5, 2))");
+            Assert.Equal(-1, dm.insRecord("Nota", new Nota { Testo = "uno", Importo = 1.75m }));
+            IResponse r = dm.insRecordM("Nota", new Nota { Testo = "due", Importo = 0.5m });
+            Assert.True(r.success());
+            Assert.Equal(-1, (int)r.dataTo<int>());
+            List<Nota> note = dm.getAllRecordsM("Nota").dataTo<List<Nota>>();
+            Assert.Equal(new[] { 1.75m, 0.5m }, note.Select(n => n.Importo));
         }
 
         [Fact]

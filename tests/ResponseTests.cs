@@ -18,6 +18,7 @@ namespace Backend.Tests
         public class Contatto
         {
             public string Nome { get; set; }
+            public int? Eta { get; set; }
         }
 
         static DataTable Tabella()
@@ -56,6 +57,9 @@ namespace Backend.Tests
             Persona prima = r.dataTo<Persona>();
             Assert.Equal(1, prima.Id);
             Assert.Null(new Response(true, "", new DataTable()).dataTo<List<Persona>>());
+            t.Rows[0]["Nome"] = DBNull.Value;
+            Assert.Null(r.dataTo<List<Persona>>()[0].Nome);
+            Assert.Null(((Persona)r.dataTo<Persona>()).Nome);
         }
 
         [Fact]
@@ -66,8 +70,10 @@ namespace Backend.Tests
             Assert.Equal("Carla", t.Rows[0]["Nome"]);
             List<Persona> lista = r.dataTo<List<Persona>>();
             Assert.Equal(3, lista.Single().Id);
+            Assert.Same(lista, (List<Persona>)new Response(true, "", lista).dataTo<List<Persona>>());
             Contatto c = r.dataTo<Contatto>();
             Assert.Equal("Carla", c.Nome);
+            Assert.True(((DataTable)new Response(true, "", c).dataTo<DataTable>()).Rows[0].IsNull("Eta"));
             Assert.Equal(42, (int)new Response(true, "", "42").dataTo<int>());
             Assert.Equal("7", (string)new Response(true, "", 7).dataTo<string>());
         }

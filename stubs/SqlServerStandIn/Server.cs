@@ -21,7 +21,8 @@ namespace SqlServerStandIn
         class Colonna
         {
             public string Nome, Tipo;
-            public int Lunghezza;
+            // Lunghezza: the length, or for decimal the precision
+            public int Lunghezza, Scala;
             public bool Identity;
         }
 
@@ -54,7 +55,7 @@ namespace SqlServerStandIn
         readonly string dateformat;
         readonly object sync = new object();
         readonly Dictionary<string, Tabella> tabelle = new Dictionary<string, Tabella>(StringComparer.OrdinalIgnoreCase);
-        readonly Dictionary<string, HashSet<string>> procedure = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, Dictionary<string, Colonna>> procedure = new Dictionary<string, Dictionary<string, Colonna>>(StringComparer.OrdinalIgnoreCase);
 
         public Server(int port, string dateformat)
         {
@@ -375,6 +376,7 @@ namespace SqlServerStandIn
                 case "int": w.Write(new byte[] { 0x26, 4 }); break;
                 case "float": w.Write(new byte[] { 0x6D, 8 }); break;
                 case "datetime": w.Write(new byte[] { 0x6F, 8 }); break;
+                case "decimal": w.Write(new byte[] { 0x6A, 17, (byte)c.Lunghezza, (byte)c.Scala }); break;
                 default:
                     w.Write((byte)0xE7);
                     w.Write((ushort)(c.Lunghezza * 2));
@@ -405,6 +407,16 @@ namespace SqlServerStandIn
                     w.Write((byte)8);
                     w.Write((data.Date - Base).Days);
                     w.Write((uint)Math.Round(data.TimeOfDay.TotalMilliseconds * 3 / 10));
+                    break;
+                case "decimal":
+                    // sign, then the value times 10^scale as a 128-bit integer
+                    int[] bits = decimal.GetBits(decimal.Truncate((decimal)valore * (decimal)Math.Pow(10, c.Scala)));
+                    w.Write((byte)17);
+                    w.Write((byte)((decimal)valore < 0 ? 0 : 1));
+                    w.Write(bits[0]);
+                    w.Write(bits[1]);
+                    w.Write(bits[2]);
+                    w.Write(0);
                     break;
                 default:
                     byte[] testo = Encoding.Unicode.GetBytes((string)valore);
@@ -446,8 +458,11 @@ namespace SqlServerStandIn
                         new Colonna { Nome = "COLUMN_NAME", Tipo = "nvarchar", Lunghezza = 128 },
                         new Colonna { Nome = "DATA_TYPE", Tipo = "nvarchar", Lunghezza = 128 },
                         new Colonna { Nome = "CHARACTER_MAXIMUM_LENGTH", Tipo = "int" },
+                        new Colonna { Nome = "NUMERIC_PRECISION", Tipo = "int" },
+                        new Colonna { Nome = "NUMERIC_SCALE", Tipo = "int" },
                         new Colonna { Nome = "IsIdentity", Tipo = "int" }
-                    }, colonne.Select(c => new object[] { c.Nome, c.Tipo, c.Tipo == "nvarchar" ? (object)c.Lunghezza : null, c.Identity ? 1 : 0 }));
+                    }, colonne.Select(c => new object[] { c.Nome, c.Tipo, c.Tipo == "nvarchar" ? (object)c.Lunghezza : null,
+                        c.Tipo == "decimal" ? (object)c.Lunghezza : null, c.Tipo == "decimal" ? (object)c.Scala : null, c.Identity ? 1 : 0 }));
                     return colonne.Count;
                 }
                 if ((m = Regex.Match(sql, @"^\s*CREATE\s+TABLE\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?\s*\((.*)\)[\s;]*$", Opzioni)).Success)
@@ -457,7 +472,10 @@ namespace SqlServerStandIn
                 }
                 if ((m = Regex.Match(sql, @"^\s*CREATE\s+OR\s+ALTER\s+PROCEDURE\s+(?:\[?dbo\]?\.)?\[?(\w+)\]?(.*?)\sAS\s", Opzioni)).Success)
                 {
-                    procedure[m.Groups[1].Value] = new HashSet<string>(Regex.Matches(m.Groups[2].Value, @"@(\w+)").Cast<Match>().Select(p => p.Value), StringComparer.OrdinalIgnoreCase);
+                    procedure[m.Groups[1].Value] = Regex.Matches(m.Groups[2].Value, @"@(\w+)\s+(\w+)(?:\(\s*\w+\s*(?:,\s*(\d+)\s*)?\))?").Cast<Match>().ToDictionary(
+                        p => "@" + p.Groups[1].Value,
+                        p => new Colonna { Tipo = p.Groups[2].Value.ToLowerInvariant(), Scala = p.Groups[3].Success ? int.Parse(p.Groups[3].Value) : 0 },
+                        StringComparer.OrdinalIgnoreCase);
                     return -1;
                 }
                 throw new SqlErrore(102, "Incorrect syntax: the stand-in does not understand '" + sql.Trim() + "'.");
@@ -473,13 +491,13 @@ namespace SqlServerStandIn
             Tabella t = new Tabella();
             foreach (string parte in Regex.Split(definizione, @",(?![^()]*\))"))
             {
-                Match m = Regex.Match(parte, @"^\s*\[?(\w+)\]?\s+(\w+)\s*(?:\(\s*(\d+)\s*\))?(.*)$", Opzioni);
+                Match m = Regex.Match(parte, @"^\s*\[?(\w+)\]?\s+(\w+)\s*(?:\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?(.*)$", Opzioni);
                 if (Regex.IsMatch(m.Groups[1].Value, "^(PRIMARY|CONSTRAINT|UNIQUE)$", RegexOptions.IgnoreCase))
                 {
                     continue;
                 }
                 string tipo = m.Groups[2].Value.ToLowerInvariant();
-                if (!m.Success || !new[] { "int", "nvarchar", "float", "datetime" }.Contains(tipo))
+                if (!m.Success || !new[] { "int", "nvarchar", "float", "datetime", "decimal" }.Contains(tipo))
                 {
                     throw new SqlErrore(2715, "Column, parameter, or variable #" + (t.Colonne.Count + 1) + ": Cannot find data type " + m.Groups[2].Value + ".");
                 }
@@ -487,8 +505,9 @@ namespace SqlServerStandIn
                 {
                     Nome = m.Groups[1].Value,
                     Tipo = tipo,
-                    Lunghezza = m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 1,
-                    Identity = Regex.IsMatch(m.Groups[4].Value, @"\bIDENTITY\b", RegexOptions.IgnoreCase)
+                    Lunghezza = m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : tipo == "decimal" ? 18 : 1,
+                    Scala = m.Groups[4].Success ? int.Parse(m.Groups[4].Value) : 0,
+                    Identity = Regex.IsMatch(m.Groups[5].Value, @"\bIDENTITY\b", RegexOptions.IgnoreCase)
                 });
             }
             tabelle[nome] = t;
@@ -502,15 +521,19 @@ namespace SqlServerStandIn
             }
             lock (sync)
             {
-                HashSet<string> dichiarati;
+                Dictionary<string, Colonna> dichiarati;
                 if (!procedure.TryGetValue(nome, out dichiarati))
                 {
                     throw new SqlErrore(2812, "Could not find stored procedure '" + nome + "'.");
                 }
-                Parametro estraneo = parametri.FirstOrDefault(p => !dichiarati.Contains(p.Nome));
+                Parametro estraneo = parametri.FirstOrDefault(p => !dichiarati.ContainsKey(p.Nome));
                 if (estraneo != null)
                 {
                     throw new SqlErrore(8145, estraneo.Nome + " is not a parameter for procedure " + nome + ".");
+                }
+                foreach (Parametro p in parametri)
+                {
+                    p.Valore = Converti(dichiarati[p.Nome], p.Valore);
                 }
                 if (nome.Equals("sp_SUD", StringComparison.OrdinalIgnoreCase))
                 {
@@ -632,6 +655,7 @@ namespace SqlServerStandIn
                     case "int": return Convert.ToInt32(valore, CultureInfo.InvariantCulture);
                     case "float": return Convert.ToDouble(valore, CultureInfo.InvariantCulture);
                     case "datetime": return valore is DateTime ? valore : LeggiData((string)valore);
+                    case "decimal": return Math.Round(Convert.ToDecimal(valore, CultureInfo.InvariantCulture), c.Scala, MidpointRounding.AwayFromZero);
                     default: return Convert.ToString(valore, CultureInfo.InvariantCulture);
                 }
             }

@@ -101,7 +101,7 @@ namespace MagicData
                 }
                 else
                 {
-                    sqlCmd.Parameters.AddWithValue(sParam, converti(Valore, TipoVal)); 
+                    sqlCmd.Parameters[sParam].Value = converti(Valore, TipoVal);
                 }
             }
             else
@@ -354,7 +354,7 @@ namespace MagicData
             try
             {
                 sqlCmd.ExecuteNonQuery();
-                if (sqlCmd.Parameters["@newId"].Value != null)
+                if (sqlCmd.Parameters["@newId"].Value is int)
                 {
                     myOut = (int)sqlCmd.Parameters["@newId"].Value;
                 }
@@ -582,7 +582,7 @@ namespace MagicData
             try
             {
                 sqlCmd.ExecuteNonQuery();
-                if (sqlCmd.Parameters["@newId"].Value != null)
+                if (sqlCmd.Parameters["@newId"].Value is int)
                 {
                     myOut = (int)sqlCmd.Parameters["@newId"].Value;
                 }

@@ -16,7 +16,7 @@ namespace MagicData
         const string QueryTabelle = "SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE'";
 
         const string QueryColonne =
-            "SELECT COLUMN_NAME, DATA_TYPE, CHARACTER_MAXIMUM_LENGTH, " +
+            "SELECT COLUMN_NAME, DATA_TYPE, CHARACTER_MAXIMUM_LENGTH, NUMERIC_PRECISION, NUMERIC_SCALE, " +
             "COLUMNPROPERTY(OBJECT_ID(QUOTENAME(TABLE_SCHEMA) + '.' + QUOTENAME(TABLE_NAME)), COLUMN_NAME, 'IsIdentity') AS IsIdentity " +
             "FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @TableName ORDER BY ORDINAL_POSITION";
 
@@ -86,6 +86,10 @@ END";
                 {
                     int lunghezza = Convert.ToInt32(colonna["CHARACTER_MAXIMUM_LENGTH"]);
                     tipo += "(" + (lunghezza == -1 ? "max" : lunghezza.ToString()) + ")";
+                }
+                if (tipo == "decimal" || tipo == "numeric")
+                {
+                    tipo += "(" + colonna["NUMERIC_PRECISION"] + ", " + colonna["NUMERIC_SCALE"] + ")";
                 }
                 parametri.Append(",\n    @" + nome + " " + tipo + " = NULL");
                 if (colonna["IsIdentity"] != DBNull.Value && Convert.ToInt32(colonna["IsIdentity"]) == 1)

@@ -183,7 +183,7 @@ namespace MagicResponse
                         for (int i = 0; i < myprops.Length; i++)
                         {
                             PropertyInfo prop = myprops[i];
-                            DataColumn dc = new DataColumn(prop.Name, prop.PropertyType);
+                            DataColumn dc = new DataColumn(prop.Name, Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType);
                             dcustom.Columns.Add(dc);
                         }
 
@@ -192,13 +192,14 @@ namespace MagicResponse
                         {
                             Object Value = prop.GetValue(this.dat);
                             string Label = prop.Name.ToString();
-                            drrcustom[Label] = Value;
+                            drrcustom[Label] = Value ?? DBNull.Value;
                         }
                         dcustom.Rows.Add(drrcustom);
                         objRetun = dcustom;
                         break;
 
                     case "custom->list":
+                        if (this.dat is tipo) { objRetun = this.dat; break; }
                         Type newType = ((dynamic)objRetun).GetType().GenericTypeArguments[0];
                         IList return_lista = (IList)typeof(List<>).MakeGenericType(new Type[] { newType }).GetConstructor(Type.EmptyTypes).Invoke(null);
                         return_lista.Add(this.dat);
@@ -216,7 +217,7 @@ namespace MagicResponse
                             for (int i = 0; i < myStrangeProp.Length; i++)
                             {
                                 PropertyInfo cell = myStrangeProp[i];
-                                myStrangeProp[i].SetValue(myStrangeObj, drr[cell.Name.ToString()]);
+                                myStrangeProp[i].SetValue(myStrangeObj, drr.IsNull(cell.Name.ToString()) ? null : drr[cell.Name.ToString()]);
                             }
                             retList.Add(myStrangeObj);
                         }
@@ -231,7 +232,7 @@ namespace MagicResponse
                         for (int i = 0; i < strangeProps.Length; i++)
                         {
                             PropertyInfo cell = strangeProps[i];
-                            strangeProps[i].SetValue(objRetun, tableTotable.Rows[0][cell.Name.ToString()]);
+                            strangeProps[i].SetValue(objRetun, tableTotable.Rows[0].IsNull(cell.Name.ToString()) ? null : tableTotable.Rows[0][cell.Name.ToString()]);
                         }
                         break;
                 }
