@@ -43,7 +43,7 @@ namespace MagicResponse
             fai = success ? false : true;
             mes = message;
             err = message;
-            dat = data != null ? (object)data : null;
+            dat = data;
         }
 
         public bool success() { return suc; }
@@ -95,7 +95,7 @@ namespace MagicResponse
                     case "int32": type = "Int32"; break;
                     default:
                         objRetun = (tipo)Activator.CreateInstance(typeof(tipo));
-                        type = ((dynamic)objRetun).GetType().Name;
+                        type = objRetun.GetType().Name;
                         break;
                 }
 
@@ -109,8 +109,8 @@ namespace MagicResponse
                 if (!toDataTable && !toList) toDefault = true;
 
                 if (toList) {
-                    txList = ((dynamic)objRetun).GetType().GenericTypeArguments[0].Name;
-                    Type type2 = ((dynamic)objRetun).GetType().GenericTypeArguments[0];
+                    txList = objRetun.GetType().GenericTypeArguments[0].Name;
+                    Type type2 = objRetun.GetType().GenericTypeArguments[0];
                     retList = (IList)typeof(List<>).MakeGenericType(new Type[] { type2 }).GetConstructor(Type.EmptyTypes).Invoke(null);
                 }
 
@@ -162,8 +162,8 @@ namespace MagicResponse
                     case "string->string": objRetun = this.dat.ToString(); break;
 
                     case "custom->custom":
-                        if (this.dat.GetType().Name == ((dynamic)objRetun).GetType().Name) { objRetun = this.dat; break; }
-                        PropertyInfo[] myCustomProps = ((dynamic)objRetun).GetType().GetProperties();
+                        if (this.dat.GetType().Name == objRetun.GetType().Name) { objRetun = this.dat; break; }
+                        PropertyInfo[] myCustomProps = objRetun.GetType().GetProperties();
                         foreach (PropertyInfo prop_in in myCustomProps)
                         {
                             foreach (PropertyInfo prop_out in this.dat.GetType().GetProperties())
@@ -191,7 +191,7 @@ namespace MagicResponse
                         foreach (PropertyInfo prop in myprops)
                         {
                             Object Value = prop.GetValue(this.dat);
-                            string Label = prop.Name.ToString();
+                            string Label = prop.Name;
                             drrcustom[Label] = Value ?? DBNull.Value;
                         }
                         dcustom.Rows.Add(drrcustom);
@@ -200,7 +200,7 @@ namespace MagicResponse
 
                     case "custom->list":
                         if (this.dat is tipo) { objRetun = this.dat; break; }
-                        Type newType = ((dynamic)objRetun).GetType().GenericTypeArguments[0];
+                        Type newType = objRetun.GetType().GenericTypeArguments[0];
                         IList return_lista = (IList)typeof(List<>).MakeGenericType(new Type[] { newType }).GetConstructor(Type.EmptyTypes).Invoke(null);
                         return_lista.Add(this.dat);
                         objRetun = return_lista;
@@ -208,8 +208,8 @@ namespace MagicResponse
 
                     case "table->list":
                         DataTable tableToStrange = (DataTable)this.dat;
-                        Type strangeType = ((dynamic)objRetun).GetType().GenericTypeArguments[0];
-                        if (tableToStrange.Rows.Count == 0) { objRetun = null; return null; }
+                        Type strangeType = objRetun.GetType().GenericTypeArguments[0];
+                        if (tableToStrange.Rows.Count == 0) { return null; }
                         foreach (DataRow drr in tableToStrange.Rows)
                         {
                             object myStrangeObj = Activator.CreateInstance(strangeType, true);
@@ -217,7 +217,7 @@ namespace MagicResponse
                             for (int i = 0; i < myStrangeProp.Length; i++)
                             {
                                 PropertyInfo cell = myStrangeProp[i];
-                                myStrangeProp[i].SetValue(myStrangeObj, drr.IsNull(cell.Name.ToString()) ? null : drr[cell.Name.ToString()]);
+                                myStrangeProp[i].SetValue(myStrangeObj, drr.IsNull(cell.Name) ? null : drr[cell.Name]);
                             }
                             retList.Add(myStrangeObj);
                         }
@@ -226,13 +226,12 @@ namespace MagicResponse
 
                     case "table->custom":
                         DataTable tableTotable = (DataTable)this.dat;
-                        tableTotable.NewRow();
                         if (tableTotable.Rows.Count == 0) { return null; }
-                        PropertyInfo[] strangeProps = ((dynamic)objRetun).GetType().GetProperties();
+                        PropertyInfo[] strangeProps = objRetun.GetType().GetProperties();
                         for (int i = 0; i < strangeProps.Length; i++)
                         {
                             PropertyInfo cell = strangeProps[i];
-                            strangeProps[i].SetValue(objRetun, tableTotable.Rows[0].IsNull(cell.Name.ToString()) ? null : tableTotable.Rows[0][cell.Name.ToString()]);
+                            strangeProps[i].SetValue(objRetun, tableTotable.Rows[0].IsNull(cell.Name) ? null : tableTotable.Rows[0][cell.Name]);
                         }
                         break;
                 }
@@ -272,7 +271,7 @@ namespace MagicResponse
             fai = success ? false : true;
             mes = message;
             err = message;
-            dat = data != null ? (object)data : null;
+            dat = data;
         }
     }
 }
