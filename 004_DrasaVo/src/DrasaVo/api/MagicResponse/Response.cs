@@ -29,18 +29,18 @@ namespace MagicResponse
 
         public Response(bool success) {
             suc = success;
-            fai = success ? false : true;
+            fai = !success;
         }
 
         public Response(bool success, string message) {
             suc = success;
-            fai = success ? false : true;
+            fai = !success;
             mes = message;
         }
 
         public Response(bool success, string message, object data) {
             suc = success;
-            fai = success ? false : true;
+            fai = !success;
             mes = message;
             err = message;
             dat = data;
@@ -50,14 +50,14 @@ namespace MagicResponse
 
         public void success(bool success){
             suc = success;
-            fai = success ? false : true;
+            fai = !success;
         }
 
         public bool fail() { return fai; }
 
         public void fail(bool fail) {
             fai = fail;
-            suc = fail ? false : true;
+            suc = !fail;
         }
 
         public object data() { return dat; }
@@ -256,19 +256,19 @@ namespace MagicResponse
         public void Assign(bool success)
         {
             suc = success;
-            fai = success ? false : true;
+            fai = !success;
         }
         public void Assign(bool success, string message)
         {
             suc = success;
-            fai = success ? false : true;
+            fai = !success;
             mes = message;
             err = message;
         }
         public void Assign(bool success, string message, object data)
         {
             suc = success;
-            fai = success ? false : true;
+            fai = !success;
             mes = message;
             err = message;
             dat = data;
