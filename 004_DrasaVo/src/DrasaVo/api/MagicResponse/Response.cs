@@ -69,7 +69,7 @@ namespace MagicResponse
             dynamic inList = null;
             IList retList = null;
             string type = null;
-            dynamic objRetun = null;
+            dynamic objReturn = null;
             if (dat != null) {
                 bool isint = false;
                 bool isString = false;
@@ -94,8 +94,8 @@ namespace MagicResponse
                     case "string": type = "String"; break;
                     case "int32": type = "Int32"; break;
                     default:
-                        objRetun = (tipo)Activator.CreateInstance(typeof(tipo));
-                        type = objRetun.GetType().Name;
+                        objReturn = (tipo)Activator.CreateInstance(typeof(tipo));
+                        type = objReturn.GetType().Name;
                         break;
                 }
 
@@ -109,8 +109,8 @@ namespace MagicResponse
                 if (!toDataTable && !toList) toDefault = true;
 
                 if (toList) {
-                    txList = objRetun.GetType().GenericTypeArguments[0].Name;
-                    Type type2 = objRetun.GetType().GenericTypeArguments[0];
+                    txList = objReturn.GetType().GenericTypeArguments[0].Name;
+                    Type type2 = objReturn.GetType().GenericTypeArguments[0];
                     retList = (IList)typeof(List<>).MakeGenericType(new Type[] { type2 }).GetConstructor(Type.EmptyTypes).Invoke(null);
                 }
 
@@ -153,24 +153,24 @@ namespace MagicResponse
                         exception = "Binding not allowed between " + this.dat.GetType().Name + " and type " + type + (toList ? (" of " + txList) : "");
                         break;
 
-                    case "table->table": objRetun = ((DataTable)this.dat); break;
+                    case "table->table": objReturn = ((DataTable)this.dat); break;
 
                     case "int->int":
-                    case "string->int": objRetun = int.Parse(this.dat.ToString()); break;
+                    case "string->int": objReturn = int.Parse(this.dat.ToString()); break;
 
                     case "int->string":
-                    case "string->string": objRetun = this.dat.ToString(); break;
+                    case "string->string": objReturn = this.dat.ToString(); break;
 
                     case "custom->custom":
-                        if (this.dat.GetType().Name == objRetun.GetType().Name) { objRetun = this.dat; break; }
-                        PropertyInfo[] myCustomProps = objRetun.GetType().GetProperties();
+                        if (this.dat.GetType().Name == objReturn.GetType().Name) { objReturn = this.dat; break; }
+                        PropertyInfo[] myCustomProps = objReturn.GetType().GetProperties();
                         foreach (PropertyInfo prop_in in myCustomProps)
                         {
                             foreach (PropertyInfo prop_out in this.dat.GetType().GetProperties())
                             {
                                 if (prop_in.Name == prop_out.Name)
                                 {
-                                    prop_in.SetValue(objRetun, prop_out.GetValue(this.dat));
+                                    prop_in.SetValue(objReturn, prop_out.GetValue(this.dat));
                                     break;
                                 }
                             }
@@ -195,20 +195,20 @@ namespace MagicResponse
                             drrcustom[Label] = Value ?? DBNull.Value;
                         }
                         dcustom.Rows.Add(drrcustom);
-                        objRetun = dcustom;
+                        objReturn = dcustom;
                         break;
 
                     case "custom->list":
-                        if (this.dat is tipo) { objRetun = this.dat; break; }
-                        Type newType = objRetun.GetType().GenericTypeArguments[0];
+                        if (this.dat is tipo) { objReturn = this.dat; break; }
+                        Type newType = objReturn.GetType().GenericTypeArguments[0];
                         IList return_lista = (IList)typeof(List<>).MakeGenericType(new Type[] { newType }).GetConstructor(Type.EmptyTypes).Invoke(null);
                         return_lista.Add(this.dat);
-                        objRetun = return_lista;
+                        objReturn = return_lista;
                         break;
 
                     case "table->list":
                         DataTable tableToStrange = (DataTable)this.dat;
-                        Type strangeType = objRetun.GetType().GenericTypeArguments[0];
+                        Type strangeType = objReturn.GetType().GenericTypeArguments[0];
                         if (tableToStrange.Rows.Count == 0) { return null; }
                         foreach (DataRow drr in tableToStrange.Rows)
                         {
@@ -221,24 +221,24 @@ namespace MagicResponse
                             }
                             retList.Add(myStrangeObj);
                         }
-                        objRetun = retList;
+                        objReturn = retList;
                         break;
 
                     case "table->custom":
-                        DataTable tableTotable = (DataTable)this.dat;
-                        if (tableTotable.Rows.Count == 0) { return null; }
-                        PropertyInfo[] strangeProps = objRetun.GetType().GetProperties();
+                        DataTable tableToCustom = (DataTable)this.dat;
+                        if (tableToCustom.Rows.Count == 0) { return null; }
+                        PropertyInfo[] strangeProps = objReturn.GetType().GetProperties();
                         for (int i = 0; i < strangeProps.Length; i++)
                         {
                             PropertyInfo cell = strangeProps[i];
-                            strangeProps[i].SetValue(objRetun, tableTotable.Rows[0].IsNull(cell.Name) ? null : tableTotable.Rows[0][cell.Name]);
+                            strangeProps[i].SetValue(objReturn, tableToCustom.Rows[0].IsNull(cell.Name) ? null : tableToCustom.Rows[0][cell.Name]);
                         }
                         break;
                 }
 
                 if (!string.IsNullOrEmpty(exception)) throw new Exception(exception);
             }
-            return objRetun;
+            return objReturn;
         }
 
         public string message() {
