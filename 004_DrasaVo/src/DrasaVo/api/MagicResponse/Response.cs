@@ -8,7 +8,7 @@ namespace MagicResponse
 
     /// <summary>
     ///   * ** ***** ******** ************* *********************
-    /// *************    Objeto de respostas padrÒo     ***********
+    /// *************    Objeto de respostas padrão     ***********
     ///   * ** ***** ******** ************* *********************
     /// </summary>
     public class Response : IResponse
