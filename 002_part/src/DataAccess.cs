@@ -18,16 +18,12 @@ namespace MagicAccess {
         }
 
         public SqlCommand connect(string storedProcedure) {
-            string p1;
-         
-            p1 = storedProcedure;
-
-            if (string.IsNullOrEmpty(p1)) {
+            if (string.IsNullOrEmpty(storedProcedure)) {
                 throw new ArgumentNullException("il nome della stored procedure non può essere vuoto");
             }
 
             return new SqlCommand {
-                CommandText = "[" + p1.Replace("]", "]]") + "]", 
+                CommandText = "[" + storedProcedure.Replace("]", "]]") + "]", 
                 CommandType = CommandType.StoredProcedure, 
                 Connection = new SqlConnection(Credential.getConnectionString(ConnectionName))
             };

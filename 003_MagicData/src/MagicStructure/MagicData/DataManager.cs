@@ -119,8 +119,7 @@ namespace MagicData
 
         void ObjectParameter(object param, SqlCommand sql)
         {
-            Type x1 = param.GetType();
-            PropertyInfo[] filtri = x1.GetProperties();
+            PropertyInfo[] filtri = param.GetType().GetProperties();
             foreach (PropertyInfo filtro in filtri)
             {
                 string val = "";
@@ -128,7 +127,7 @@ namespace MagicData
                 {
                     val = filtro.GetValue(param, null).ToString(); 
                 }
-                this.PrepareParameter(ref sql, "@" + filtro.Name.ToString(), val, filtro.PropertyType.ToString(), false);
+                this.PrepareParameter(ref sql, "@" + filtro.Name, val, filtro.PropertyType.ToString(), false);
             }
         }
 
