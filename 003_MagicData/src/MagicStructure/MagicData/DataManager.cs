@@ -346,7 +346,6 @@ namespace MagicData
             ObjectParameter(data, sqlCmd);
             sqlCmd.CommandTimeout = 120;
 
-            SqlDataAdapter da = new SqlDataAdapter(sqlCmd);
             int myOut = -1;
 
             sqlCmd.Connection.Open();
@@ -389,8 +388,6 @@ namespace MagicData
             this.PrepareParameter(ref sqlCmd, "@ValoreSel", IdFieldValue, "string", false);
             sqlCmd.CommandTimeout = 120;
 
-            SqlDataAdapter da = new SqlDataAdapter(sqlCmd);
-
             sqlCmd.Connection.Open();
             try
             {
@@ -418,8 +415,6 @@ namespace MagicData
             this.PrepareParameter(ref sqlCmd, "@Ope", "updateWhereId", "string", false);
             ObjectParameter(data, sqlCmd);
             sqlCmd.CommandTimeout = 120;
-
-            SqlDataAdapter da = new SqlDataAdapter(sqlCmd);
 
             sqlCmd.Connection.Open();
             try
@@ -456,8 +451,6 @@ namespace MagicData
             this.PrepareParameter(ref sqlCmd, "@NomeCampoUp", FieldToUpdate, "string", false);
             this.PrepareParameter(ref sqlCmd, "@ValoreUp", UpdateValue, "string", false);
             sqlCmd.CommandTimeout = 120;
-
-            SqlDataAdapter da = new SqlDataAdapter(sqlCmd);
 
             sqlCmd.Connection.Open();
             try
@@ -566,7 +559,6 @@ namespace MagicData
             ObjectParameter(data, sqlCmd);
             sqlCmd.CommandTimeout = 120;
 
-            SqlDataAdapter da = new SqlDataAdapter(sqlCmd);
             int myOut = -1;
 
             try
@@ -622,8 +614,6 @@ namespace MagicData
             this.PrepareParameter(ref sqlCmd, "@ValoreSel", IdFieldValue, "string", false);
             sqlCmd.CommandTimeout = 120;
 
-            SqlDataAdapter da = new SqlDataAdapter(sqlCmd);
-
             try
             {
                 sqlCmd.Connection.Open();
@@ -664,8 +654,6 @@ namespace MagicData
             this.PrepareParameter(ref sqlCmd, "@Ope", "updateWhereId", "string", false);
             ObjectParameter(data, sqlCmd);
             sqlCmd.CommandTimeout = 120;
-
-            SqlDataAdapter da = new SqlDataAdapter(sqlCmd);
 
             try
             {
@@ -713,8 +701,6 @@ namespace MagicData
             this.PrepareParameter(ref sqlCmd, "@NomeCampoUp", FieldToUpdate, "string", false);
             this.PrepareParameter(ref sqlCmd, "@ValoreUp", UpdateValue, "string", false);
             sqlCmd.CommandTimeout = 120;
-
-            SqlDataAdapter da = new SqlDataAdapter(sqlCmd);
 
             try
             {
