@@ -110,8 +110,8 @@ namespace MagicResponse
 
                 if (toList) {
                     txList = objReturn.GetType().GenericTypeArguments[0].Name;
-                    Type type2 = objReturn.GetType().GenericTypeArguments[0];
-                    retList = (IList)typeof(List<>).MakeGenericType(new Type[] { type2 }).GetConstructor(Type.EmptyTypes).Invoke(null);
+                    Type elementType = objReturn.GetType().GenericTypeArguments[0];
+                    retList = (IList)typeof(List<>).MakeGenericType(new Type[] { elementType }).GetConstructor(Type.EmptyTypes).Invoke(null);
                 }
 
                 string bindingType = "";
