@@ -66,7 +66,6 @@ namespace MagicResponse
 
         public dynamic dataTo<tipo>() {
             string exception = string.Empty;
-            dynamic inList = null;
             IList retList = null;
             string type = null;
             dynamic objReturn = null;
