@@ -152,7 +152,7 @@ namespace MagicResponse
                         exception = "Binding not allowed between " + this.dat.GetType().Name + " and type " + type + (toList ? (" of " + txList) : "");
                         break;
 
-                    case "table->table": objReturn = ((DataTable)this.dat); break;
+                    case "table->table": objReturn = this.dat; break;
 
                     case "int->int":
                     case "string->int": objReturn = int.Parse(this.dat.ToString()); break;
